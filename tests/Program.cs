@@ -17,7 +17,7 @@ namespace DVBSBridge.Config.Tests {
 	/// reaches the form's controls and handlers as the user does.
 	/// </summary>
 	static class Program {
-		public const string Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\DVBSBridge";
+		public const string Key = @"HKEY_LOCAL_MACHINE\" + General.dvbsBridgeKey;
 		public const string SourceKey = Key + @"\Sources\progdvb";
 		public static readonly string InstallDir = Path.Combine(Path.GetTempPath(), "dvbsbridge-" + Guid.NewGuid().ToString("N"));
 
