@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.ServiceProcess;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -189,6 +191,13 @@ namespace DVBSBridge.Config.Tests {
 				AssertService(form, "Running", false);
 				Program.Click(form, "buttonStopSrv_Click");
 				AssertService(form, "Stopped", true);
+
+				// Start fails on a paused service: the error is shown and the window stays.
+				object controller = Program.Field<object>(form, "serviceController");
+				controller.GetType().GetField("status", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, ServiceControllerStatus.Paused);
+				Program.Click(form, "buttonStartSrv_Click");
+				AssertService(form, "Paused", true);
+				Assert.Equal(new[] { "DVBSBridge Configuration Error" }, answerer.Captions);
 			}
 		}
 

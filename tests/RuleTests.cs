@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,19 +38,25 @@ namespace DVBSBridge.Config.Tests {
 		}
 
 		[Fact]
-		public void ApplyThatFailsShowsTheErrorAndKeepsApplyEnabled() {
+		public void ApplyThatFailsShowsTheErrorAndKeepsTheEditsAndTheWindow() {
 			Program.Installed();
 			Module.Ship(typeof(object).Assembly.Location);
 			// A module without a file version can't be compared.
 			File.WriteAllText(Module.InPlayerFolder(), "no version");
 
-			using (Answerer answerer = new Answerer(DialogResult.OK))
+			using (Answerer answerer = new Answerer(DialogResult.Yes))
 			using (DVBSBridgeConfigForm form = Program.Start(false)) {
 				Program.Edit(form, "sourcePropertyGrid", "ShutdownTimeout", "30");
 				Program.Click(form, "buttonOk_Click");
 				Assert.Equal(new[] { "DVBSBridge Configuration Error" }, answerer.Captions);
 				Assert.False(form.IsDisposed);
 				Assert.True(Program.Field<Button>(form, "buttonApply").Enabled);
+
+				Program.Click(form, "buttonApply_Click");
+				Assert.Equal(30, Program.Shown(form, "sourcePropertyGrid", "ShutdownTimeout"));
+				Program.Click(form, "buttonCancel_Click");
+				Assert.Equal("DVBSBridge Configuration Error", answerer.Captions.Last());
+				Assert.False(form.IsDisposed);
 			}
 		}
 

@@ -529,9 +529,9 @@ namespace DVBSBridge.Config {
 		private void InitSourcesComboBox(String[] sourceNames) {
 
 			sourcesComboBox.Items.AddRange(sourceNames);
-			// FindString does a prefix match and returns -1 when nothing matches, which leaves the
-			// combo box with no selection.
-			sourcesComboBox.SelectedIndex = sourcesComboBox.FindString(currentSourceName);
+			// FindStringExact returns -1 when no name matches, which leaves the combo box with no
+			// selection.
+			sourcesComboBox.SelectedIndex = sourcesComboBox.FindStringExact(currentSourceName);
 		}
 
 		private void InitServiceTab() {
@@ -676,10 +676,11 @@ namespace DVBSBridge.Config {
 
 		/// <summary>
 		/// After applying, each object is told to re-read its parameters so the grids show the
-		/// stored values.
+		/// stored values. After a failure the grids keep the unsaved edits.
 		/// </summary>
 		private void buttonApply_Click(object sender, EventArgs e) {
-			ApplyParameters();
+			if (!ApplyParameters())
+				return;
 			RefreshGeneral();
 			if (sourceObject != null)
 				RefreshSource();
@@ -695,8 +696,8 @@ namespace DVBSBridge.Config {
 					"Close DVBSBridge Configuration", MessageBoxButtons.YesNo,
 					MessageBoxIcon.Question);
 
-				if (result == DialogResult.Yes)
-					ApplyParameters();
+				if (result == DialogResult.Yes && !ApplyParameters())
+					return;
 			}
 
 			Close();
@@ -753,14 +754,24 @@ namespace DVBSBridge.Config {
 		/// </summary>
 		private void buttonStartSrv_Click(object sender, EventArgs e) {
 			timerSrvStatus.Start();
-			serviceController.Start();
+			try {
+				serviceController.Start();
+			} catch (Exception exception) {
+				MessageBox.Show(exception.Message, "DVBSBridge Configuration Error",
+					MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 			serviceController.Refresh();
 			RefreshServiceTab();
 		}
 
 		private void buttonStopSrv_Click(object sender, EventArgs e) {
 			timerSrvStatus.Start();
-			serviceController.Stop();
+			try {
+				serviceController.Stop();
+			} catch (Exception exception) {
+				MessageBox.Show(exception.Message, "DVBSBridge Configuration Error",
+					MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 			serviceController.Refresh();
 			RefreshServiceTab();
 		}

@@ -37,6 +37,7 @@ namespace DVBSBridge.Config
             if (key != null)
             {
                 sourceNames = key.GetSubKeyNames();
+                key.Close();
             }
             return sourceNames;
         }

@@ -37,7 +37,7 @@ namespace DVBSBridge.ProgDVB
 	
 		bool install;
 
-		private string sourceApplicationPath = "";
+		private string sourceApplicationPath = new FileInfo(sourceApplicationDefault).DirectoryName;
 
 		/// <summary>
 		/// With install set, the registry is not read, so the properties keep their field defaults
