@@ -63,7 +63,7 @@ namespace DVBSBridge.DebugParameters {
         #region Properties 
 
         [Category("Debug"), Description("Store the stream to file.")]
-        [DefaultValue(YesNo.No)]
+        [DefaultValue(duplicateStreamToFileDefault)]
         public YesNo DuplicateStreamToFile {
             get { return duplicateStreamToFile; }
             set { duplicateStreamToFile = value; }
@@ -73,7 +73,7 @@ namespace DVBSBridge.DebugParameters {
         /// The DefaultValue attributes must agree with the default constants, or the grid marks the
         /// wrong values as changed.
         /// </summary>
-        [DefaultValue(0)]
+        [DefaultValue(emulatorStreamDelayDefault)]
         [Category("Debug"), Description("Delay in sec between channel changed event and start streaming (simulator only).")]
         public int EmulatorStreamDelay {
             get { return emulatorStreamDelay; }
@@ -88,7 +88,7 @@ namespace DVBSBridge.DebugParameters {
         }
 
         [Category("Debug"), Description("Set channel change source.")]
-        [DefaultValue(TunerControlTypes.BDAdriver)]
+        [DefaultValue(tunerControlTypeDefault)]
         public TunerControlTypes TunerControlType {
             get { return tunerControlType; }
             set { tunerControlType = value; }

@@ -79,14 +79,14 @@ namespace DVBSBridge.GeneralParameters
 			this.currentSource		= DVBSBridge.Config.General.GetRegistryValue(dvbsSubKey, "CurrentSource", currentSource);
 			// The registry holds this switch as an integer, so the default is passed as 0 and the
 			// result converted back; any nonzero stored value reads as enabled.
-			this.EPGParsingEnabled	= Convert.ToBoolean(DVBSBridge.Config.General.GetRegistryValue(epgDVBSubKey, "EPGParsingEnabled", Convert.ToInt32(false)));
+			this.EPGParsingEnabled	= Convert.ToBoolean(DVBSBridge.Config.General.GetRegistryValue(epgDVBSubKey, "EPGParsingEnabled", Convert.ToInt32(epgParsingEnabledDefault)));
 			this.NoDataTimeout		= DVBSBridge.Config.General.GetRegistryValue(epgDVBSubKey, "EPGNoDataTimeout", epgNoDataTimeoutDefault);
 			this.ParsingTimeout		= DVBSBridge.Config.General.GetRegistryValue(epgDVBSubKey, "EPGParsingTimeout", epgParsingTimeoutDefault);
 			this.RescanTimeout		= DVBSBridge.Config.General.GetRegistryValue(epgDVBSubKey, "EPGRescanTimeout", epgRescanTimeoutDefault);
 			this.StartParsingTimeout = DVBSBridge.Config.General.GetRegistryValue(epgDVBSubKey, "EPGStartParsingTimeout", epgStartParsingTimeoutDefault);
 			// Log level is read last and cast straight from the stored integer, so a value outside
 			// 0 to 3 becomes an unnamed LogLevels value rather than failing.
-			this.LogLevel			= (LogLevels)DVBSBridge.Config.General.GetRegistryValue(dvbsSubKey, "Log level", (int)LogLevels.ErrorsAndWarnings);
+			this.LogLevel			= (LogLevels)DVBSBridge.Config.General.GetRegistryValue(dvbsSubKey, "Log level", (int)logLevelDefault);
 		}
 
 		public void ApplyParameters()

@@ -58,17 +58,17 @@ namespace DVBSBridge.ProgDVB
 			// Each read falls back to the matching default when the value is absent. The casts
 			// assume the stored value has the matching type: enums are stored as int, so
 			// StartAsService and "Log level" are written back as int in ApplyParameters.
-			SourceApplication = (string) Config.General.GetRegistryValue(
+			SourceApplication = Config.General.GetRegistryValue(
 				sourceSubKey, "Executable", sourceApplicationDefault);
 			StartAsService = (YesNo) Config.General.GetRegistryValue(
 				sourceSubKey, "StartAsService", (int)startAsServiceDefault);
-			ChannelChangeTimeout = (int) Config.General.GetRegistryValue(
+			ChannelChangeTimeout = Config.General.GetRegistryValue(
 				sourceSubKey, "ChChangeTimeout", channelChangeTimeoutDefault);
-			ShutdownTimeout = (int) Config.General.GetRegistryValue(
+			ShutdownTimeout = Config.General.GetRegistryValue(
 				sourceSubKey, "ShutdownTimeout", shutdownTimeoutDefault);
-			WaitForSignal = (int) Config.General.GetRegistryValue(
+			WaitForSignal = Config.General.GetRegistryValue(
 				sourceSubKey, "WaitForSignalTimeout", waitForSignalTimeoutDefault);
-			StartupTimeout = (int) Config.General.GetRegistryValue(
+			StartupTimeout = Config.General.GetRegistryValue(
 				sourceSubKey, "StartupTimeout", startupTimeoutDefault);
 			// The registry name contains a space and must match the name used when writing.
 			LogLevel = (LogLevels) Config.General.GetRegistryValue(
@@ -151,12 +151,10 @@ namespace DVBSBridge.ProgDVB
 				// The setter also derives sourceApplicationPath, which ApplyParameters uses as the
 				// module folder base and stores as "ExecutableDir"; assigning the backing field
 				// directly would leave that path stale.
-				System.IO.FileInfo fileInfo = new 
-					System.IO.FileInfo(sourceApplication);
 				// FileInfo throws on an empty or malformed path, so SourceApplication must be
 				// given a path with a file name. For "c:\progdvb\progdvb.exe" this gives
 				// "c:\progdvb".
-				sourceApplicationPath = fileInfo.DirectoryName;
+				sourceApplicationPath = new System.IO.FileInfo(sourceApplication).DirectoryName;
 			}
 		}
 
